@@ -10,6 +10,6 @@ namespace LethalCaptions
         public string Text;
         public Cat Cat;
         public bool Danger, Self;
-        public Info(string t, Cat c, bool d, bool s) { Text = t; Cat = c; Danger = d; Self = s; }
+        public Info(string t, Cat c, bool d = false, bool s = false) { Text = t; Cat = c; Danger = d; Self = s; }
     }
 }
