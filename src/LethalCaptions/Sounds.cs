@@ -460,7 +460,7 @@ namespace LethalCaptions
                 if (char.IsDigit(c)) continue; // "Voice1" is still a voice
                 // A space goes only before a capital that follows a non-capital, so runs of
                 // capitals stay joined: "LRAD" becomes "lrad".
-                if (char.IsUpper(c) && i > 0 && !char.IsUpper(s[i - 1]) && s[i - 1] != ' ') b.Append(' ');
+                if (char.IsUpper(c) && i > 0 && !char.IsUpper(s[i - 1]) && b.Length > 0 && b[b.Length - 1] != ' ') b.Append(' ');
                 b.Append(char.ToLowerInvariant(c));
             }
             return b.ToString().Trim();
