@@ -7,7 +7,7 @@ using System.Runtime.CompilerServices;
 namespace UnityEngine
 {
     public enum AudioRolloffMode { Logarithmic, Linear, Custom }
-    public enum AudioSourceCurveType { CustomRolloff, SpatialBlend, ReverbZoneMix, Spread }
+    public enum AudioSourceCurveType { CustomRolloff }
 
     public sealed class AudioClip : Object
     {
@@ -88,7 +88,7 @@ namespace UnityEngine
         }
     }
 
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+    public enum QueryTriggerInteraction { UseGlobal, Ignore }
 
     public struct RaycastHit
     {

@@ -15,10 +15,9 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class BepInPlugin : Attribute
     {
-        public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; this.Version = Version; }
+        public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; }
         public string GUID { get; }
         public string Name { get; }
-        public string Version { get; }
     }
 
     public abstract class BaseUnityPlugin : UnityEngine.MonoBehaviour
@@ -38,11 +37,11 @@ namespace BepInEx.Logging
 {
     public sealed class ManualLogSource
     {
-        public ManualLogSource(string sourceName) { SourceName = sourceName; }
-        public string SourceName { get; }
+        private readonly string name;
+        public ManualLogSource(string sourceName) { name = sourceName; }
         public void LogInfo(object data) => Log("Info", data);
         public void LogWarning(object data) => Log("Warning", data);
-        private void Log(string level, object data) => Console.WriteLine($"[{level,-7}:{SourceName,10}] {data}");
+        private void Log(string level, object data) => Console.WriteLine($"[{level,-7}:{name,10}] {data}");
     }
 }
 
@@ -52,19 +51,13 @@ namespace BepInEx.Configuration
 
     public sealed class AcceptableValueList<T> : AcceptableValueBase
     {
-        public AcceptableValueList(params T[] acceptableValues) { AcceptableValues = acceptableValues; }
-        public T[] AcceptableValues { get; }
+        public AcceptableValueList(params T[] acceptableValues) { }
     }
 
     public sealed class ConfigDescription
     {
-        public ConfigDescription(string description, AcceptableValueBase acceptableValues = null)
-        {
-            Description = description;
-            AcceptableValues = acceptableValues;
-        }
+        public ConfigDescription(string description, AcceptableValueBase acceptableValues = null) { Description = description; }
         public string Description { get; }
-        public AcceptableValueBase AcceptableValues { get; }
     }
 
     public abstract class ConfigEntryBase

@@ -8,13 +8,13 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum EventType { Repaint = 7, Layout = 8 }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum FontStyle { Normal, Bold }
     public enum TextClipping { Overflow, Clip }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum ScaleMode { StretchToFill, ScaleAndCrop, ScaleToFit }
+    public enum TextAnchor { UpperLeft, MiddleLeft = 3, MiddleCenter }
+    public enum ScaleMode { StretchToFill, ScaleToFit = 2 }
     public enum TextureFormat { RGBA32 = 4 }
     public enum TextureWrapMode { Repeat, Clamp }
-    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum FilterMode { Point, Bilinear }
 
     public sealed class Event
     {
