@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine's audio (AudioSource, AudioClip, AudioListener, AnimationCurve)
 // and physics (Physics.Linecast against box colliders). No sound is made: a source only keeps
 // its settings and whether it is playing, by the engine clock.
-using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 
 namespace UnityEngine
@@ -27,7 +26,7 @@ namespace UnityEngine
 
     public sealed class AudioSource : Component
     {
-        private readonly Dictionary<AudioSourceCurveType, AnimationCurve> curves = new Dictionary<AudioSourceCurveType, AnimationCurve>();
+        private AnimationCurve rolloff;
         private bool started;
         private float from;
 
@@ -43,8 +42,9 @@ namespace UnityEngine
         /// <summary>From Play until Stop or, unless it loops, until the clip's length has passed.</summary>
         public bool isPlaying => started && clip != null && (loop || Time.time < from + clip.length);
 
-        public void SetCustomCurve(AudioSourceCurveType type, AnimationCurve curve) => curves[type] = curve;
-        public AnimationCurve GetCustomCurve(AudioSourceCurveType type) => curves.TryGetValue(type, out AnimationCurve c) ? c : null;
+        // CustomRolloff is the only curve type.
+        public void SetCustomCurve(AudioSourceCurveType type, AnimationCurve curve) => rolloff = curve;
+        public AnimationCurve GetCustomCurve(AudioSourceCurveType type) => rolloff;
 
         // The three methods the plug-in patches are kept from inlining, so the patch is seen.
         [MethodImpl(MethodImplOptions.NoInlining)]
