@@ -174,8 +174,9 @@ namespace LethalCaptions
             // sign-extending over the source half: source 5 with clip -2 gives 0x00000005FFFFFFFE.
             long ck = ((long)src.GetInstanceID() << 32) ^ (uint)clip.GetInstanceID();
             // Failed resolutions are stored as the None sentinel, so a sound that got no caption
-            // is not worked out again. Callers still receive null for it.
-            if (cache.TryGetValue(ck, out Info hit)) return hit == None ? null : hit;
+            // is not worked out again until its clip gets a caption elsewhere, which a walkie
+            // relay or the per-clip fallback may reuse. Callers still receive null for it.
+            if (cache.TryGetValue(ck, out Info hit) && (hit != None || !lastForClip.ContainsKey(clip.GetInstanceID()))) return hit == None ? null : hit;
 
             Info r = Work(src, clip, o) ?? None;
             cache[ck] = r;

@@ -72,6 +72,15 @@ namespace LethalCaptions.Tests
             Assert.Equal("CRITICAL INJURY", Name(bare, hud.criticalInjury));
             Assert.Null(Name(bare, SoundManager.Instance.DaytimeMusic[0]));
             Assert.Equal("THUMPER ROARS", Name(bare, thumper.shortRoar));
+
+            // A relay or a bare source that plays a clip before it was captioned on its real source.
+            AudioClip late = Clip("grunt 2");
+            AudioSource relay = Source(walkie), speaker = Source(bare);
+            Assert.Empty(OneShot(relay, late));
+            Assert.Empty(OneShot(speaker, late));
+            Assert.Equal("THUMPER NOISE", Name(thumper, late));
+            Assert.Equal(new[] { "WALKIE: THUMPER NOISE" }, OneShot(relay, late));
+            Assert.Equal(new[] { "THUMPER NOISE" }, OneShot(speaker, late));
         }
 
         [Fact]
