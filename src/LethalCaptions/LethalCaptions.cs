@@ -350,18 +350,18 @@ namespace LethalCaptions
         {
             TimeOfDay td = TimeOfDay.Instance;
             StartOfRound r = StartOfRound.Instance;
-            bool a = td != null && td.shipLeavingAlertCalled;
-            bool b = r != null && r.shipIsLeaving;
+            bool alert = td != null && td.shipLeavingAlertCalled;
+            bool leaving = r != null && r.shipIsLeaving;
 
             if (Plugin.Ship.Value)
             {
-                if (a && !leaveAlert) Add("Ship leaving soon - get back!", Cat.Ship, true, null, Vector3.zero, false, 1f, false, 4f);
-                if (b && !shipLeaving) Add("Ship is leaving!", Cat.Ship, true, null, Vector3.zero, false, 1f, false, 4f);
+                if (alert && !leaveAlert) Add("Ship leaving soon - get back!", Cat.Ship, true, null, Vector3.zero, false, 1f, false, 4f);
+                if (leaving && !shipLeaving) Add("Ship is leaving!", Cat.Ship, true, null, Vector3.zero, false, 1f, false, 4f);
             }
             // Flags update even while Ship is off, so turning it on mid-alert does not replay the
             // alert.
-            leaveAlert = a;
-            shipLeaving = b;
+            leaveAlert = alert;
+            shipLeaving = leaving;
         }
 
         // ---------------- drawing ----------------
@@ -414,11 +414,11 @@ namespace LethalCaptions
                 {
                     Vector3 d = c.Pos - lis.position;
                     Vector2 flat = new Vector2(d.x, d.z);
-                    float heading = flat.magnitude;
+                    float across = flat.magnitude;
                     // A line is marked above or below only when the offset exceeds 4 m and is
                     // steeper than 45°. For example, 6 up and 5 across is above; 6 up and 10
                     // across is not.
-                    if (Mathf.Abs(d.y) > 4f && Mathf.Abs(d.y) > heading) vert = d.y > 0f ? 1 : -1;
+                    if (Mathf.Abs(d.y) > 4f && Mathf.Abs(d.y) > across) vert = d.y > 0f ? 1 : -1;
                 }
                 if (vert != c.Vert) { c.Vert = vert; c.Dirty = true; }
                 // The display string is rebuilt only when something changed, to avoid a string
