@@ -420,8 +420,8 @@ namespace LethalCaptions
             globalClips.Clear();
             // When two managers or fields hold the same clip, the later one overwrites it, so
             // later entries in this list win.
-            var arrs = new List<UnityEngine.Object> { sor, SoundManager.Instance, HUDManager.Instance, RoundManager.Instance, TimeOfDay.Instance };
-            foreach (UnityEngine.Object u in arrs)
+            var managers = new List<UnityEngine.Object> { sor, SoundManager.Instance, HUDManager.Instance, RoundManager.Instance, TimeOfDay.Instance };
+            foreach (UnityEngine.Object u in managers)
             {
                 if (u == null) continue;
                 foreach (FieldInfo f in ClipFieldsOf(u.GetType()))
